@@ -1,7 +1,11 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
+using POS.Persistence.Context;
 
 namespace POS.Persistence.Migrations
 {
+    [DbContext(typeof(AppDbContext))]
+    [Migration("20260801000000_AddInitialWarehouseIdToProduct")]
     public class AddInitialWarehouseIdToProduct : Migration
     {
         protected override void Up(MigrationBuilder migrationBuilder)
