@@ -47,7 +47,7 @@ public class DatabaseConfigServiceTests : IDisposable
         DatabaseConfigService.SetPostgreSqlConnection(withPath, "shop");
 
         Assert.Equal(withPath, DatabaseConfigService.ConnectionString);
-        Assert.Equal("shop", DatabaseConfigService.DatabaseSchema);
+        Assert.Equal("store", DatabaseConfigService.DatabaseSchema);
     }
 
     [Fact]

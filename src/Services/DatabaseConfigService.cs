@@ -129,8 +129,13 @@ public static class DatabaseConfigService
                 {
                     // Public follows the schema so that unqualified names still resolve there. For
                     // example, schema "shop" appends ";Search Path=shop,public". An existing
-                    // Search Path in the string takes precedence over the schema argument.
+                    // Search Path in the string takes precedence over the schema argument, and
+                    // the schema reported is then the one it names.
                     _connectionString = _connectionString + $";Search Path={schema},public";
+                }
+                else
+                {
+                    _databaseSchema = ExtractSchemaFromConnectionString(_connectionString);
                 }
             }
             else

@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
+using Npgsql;
 using POS.Persistence.Context;
 
 namespace POS.Persistence.Services;
@@ -22,6 +23,10 @@ public static class PostgreSqlTableCreator
     /// </summary>
     public static async Task CreateTablesAsync(AppDbContext context)
     {
+        // Opened once for all the steps, so a server that can't be reached or refuses the login
+        // throws here instead of failing every step unseen.
+        await context.Database.OpenConnectionAsync();
+
         // Created first because AspNetUserRoles and AspNetRoleClaims reference it. Column names
         // follow the default ASP.NET Core Identity layout, which the Identity stores read by name.
         await ExecuteSafeAsync(context, @"
@@ -920,9 +925,10 @@ public static class PostgreSqlTableCreator
     }
 
     /// <summary>
-    /// Runs one SQL statement and discards any exception it throws, so a failed step never stops
-    /// the ones after it. Nothing reports which steps took effect: a wrong column name, a lost
-    /// connection and a failed cast all look like success to the caller.
+    /// Runs one SQL statement and discards any error the server reports for it, so a failed step
+    /// never stops the ones after it. Nothing reports which steps took effect: a wrong column name
+    /// and a failed cast look like success to the caller. Not reaching the server, such as a lost
+    /// connection, throws to the caller.
     /// </summary>
     private static async Task ExecuteSafeAsync(AppDbContext context, string sql)
     {
@@ -933,7 +939,7 @@ public static class PostgreSqlTableCreator
         {
             await context.Database.ExecuteSqlRawAsync(sql);
         }
-        catch (Exception)
+        catch (PostgresException)
         {
         }
     }
